@@ -50,7 +50,6 @@ namespace SoldeVel.Models.Devices.LANRITOR5x
 
 
         private SerialPort _serialPort;
-        private string _incomingResponse;
 
         private bool _waitingOnResponse;
         private DateTime _requestSent;
@@ -119,14 +118,15 @@ namespace SoldeVel.Models.Devices.LANRITOR5x
         }
 
         /// <summary>
-        /// Throws if the device was never connected, because _serialPort is still null.
+        /// Also works on a device that was never connected, and leaves it not waiting for a reply.
         /// </summary>
         public void Disconnect()
         {
-            _serialPort.Close();
-            _serialPort.Dispose();
+            _serialPort?.Close();
+            _serialPort?.Dispose();
             _serialPort = null;
             IsConnected = false;
+            IsWaitingForResponse = false;
             Console.WriteLine("Device was disconnected.");
         }
 
@@ -155,17 +155,16 @@ namespace SoldeVel.Models.Devices.LANRITOR5x
         }
 
         /// <summary>
-        /// Assumes a whole reply arrives in one ReadExisting call. Only command ids 0, 49 and 4 are
+        /// Assumes a whole reply arrives in one read. Only command ids 0, 49 and 4 are
         /// handled, and any other first byte is ignored.
         /// </summary>
         private void OnDataReceieved(object sender, SerialDataReceivedEventArgs e)
         {
-            _incomingResponse = _serialPort.ReadExisting();
+            // The reply's raw bytes, with the first byte as the command id.
+            var data = new byte[_serialPort.BytesToRead];
+            _serialPort.Read(data, 0, data.Length);
             var requestResponseTimeMs = (DateTime.Now - _requestSent).TotalMilliseconds;
 
-            // Turns the received string back into bytes with UTF-8 before reading the first byte
-            // as the command id.
-            var data = Encoding.UTF8.GetBytes(_incomingResponse);
             // check the command id, and handle each response in it's own way.
             switch (data[CommandConstants.PacketIdOffset])
             {
@@ -204,6 +203,8 @@ namespace SoldeVel.Models.Devices.LANRITOR5x
                         cmd.ParseResponse(data, this);
                         cmd.RequestResponseTimeMs = requestResponseTimeMs;
 
+                        NotifyDeviceCommand?.Invoke(cmd);
+
                         break;
                     }
             }
@@ -214,12 +215,12 @@ namespace SoldeVel.Models.Devices.LANRITOR5x
         }
 
         /// <summary>
-        /// Refuses to send while a reply is still pending. Any exception during the send
-        /// disconnects the device and returns false.
+        /// Refuses to send while a reply is still pending, for at most timeout milliseconds. Any
+        /// exception during the send disconnects the device and returns false.
         /// </summary>
         private bool WriteResponse(IDeviceCommand command, int timeout = CommandConstants.MaximumResponseTimeout)
         {
-            if (IsWaitingForResponse) return false;
+            if (IsWaitingForResponse && (DateTime.Now - _requestSent).TotalMilliseconds < timeout) return false;
             try
             {
                 IsWaitingForResponse = true;
