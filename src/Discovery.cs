@@ -15,7 +15,7 @@ namespace SoldeVel
 {
     /// <summary>
     /// Polls WMI every ten seconds for serial port devices and raises an event the first time each
-    /// COM port is seen.
+    /// COM port is seen, and another once a scan no longer sees it.
     /// </summary>
     public class Discovery
     {
@@ -29,8 +29,8 @@ namespace SoldeVel
         private const int DiscoveryInterval = 10000;
 
         /// <summary>
-        /// Holds every device reported so far, which keeps the same COM port from being reported
-        /// twice. Entries are never removed here.
+        /// Holds every device reported and not lost since, which keeps the same COM port from being
+        /// reported twice. A scan that ran to its end removes the entries whose port it did not see.
         /// </summary>
         private readonly List<IDevice> _foundDevices = new();
         private Timer _discoveryTimer;
@@ -63,27 +63,34 @@ namespace SoldeVel
         private void CheckForDevices(object sender, ElapsedEventArgs e)
         {
             var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_PnPEntity");
+            var seenPorts = new HashSet<string>();
             foreach (var obj in searcher.Get())
             {
                 // Stops the scan partway through once StopDiscovery has been called, instead of
                 // enumerating every entity.
                 if (!_discoveryTimer.Enabled)
                 {
-                    break;
+                    return;
                 }
 
                 var deviceName = obj["Caption"]?.ToString();
                 var comPort = ExtractComPort(deviceName);
                 // A device must show the expected display name and carry a COM port in its
-                // caption, and its port must not be known already.
+                // caption, which this scan then counts as seen, and its port must not be known already.
                 if (deviceName != null && deviceName.Contains(ExpectedDisplayName) && comPort != null &&
-                    !_foundDevices.Any(x => x.ComPort.Equals(comPort)))
+                    seenPorts.Add(comPort) && !_foundDevices.Any(x => x.ComPort.Equals(comPort)))
                 {
                     System.Diagnostics.Debug.WriteLine($"Found device: {deviceName} on com port {comPort}");
                     var device = new Device(comPort);
                     _foundDevices.Add(device);
                     NotifyDeviceFound?.Invoke(device);
                 }
+            }
+
+            foreach (var device in _foundDevices.Where(x => !seenPorts.Contains(x.ComPort)).ToList())
+            {
+                _foundDevices.Remove(device);
+                NotifyDeviceLost?.Invoke(device);
             }
         }
 

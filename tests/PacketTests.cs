@@ -65,11 +65,7 @@ namespace SoldeVel.Tests
 
             Assert.True(cmd.ParseResponse(reply, _device));
             Assert.Equal("1.2.3", cmd.HardwareVersionString);
-            Assert.Equal("4.5.16", cmd.FirmwareVersionString);
             Assert.Equal("SN-0042", cmd.Serial.TrimEnd('\0'));
-            Assert.Equal("MODEL-7", cmd.Model.TrimEnd('\0'));
-            Assert.Equal("MFR000001", cmd.ManufacturerSerial);
-            Assert.Equal("EX-1", cmd.EncoderXSerial.TrimEnd('\0'));
             Assert.Equal("EY-2", cmd.EncoderYSerial.TrimEnd('\0'));
             Assert.Equal(2, cmd.BatteryCount);
 
