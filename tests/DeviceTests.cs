@@ -23,7 +23,9 @@ namespace SoldeVel.Tests
                 "ManufacturerSerial: MFR000001", "EncoderXSerial: EX-7", "EncoderYSerial: EY-7", "BatteryCount: 3",
                 "LaserOn: 0 0", "Reading: 0 1000 65000 12345 25 0 230 0 0",
             });
-            return new DeviceStandIn(portName, file);
+            var standIn = new DeviceStandIn(portName, file);
+            File.Delete(file);
+            return standIn;
         }
 
         private static T Ask<T>(Device device, Func<bool> request) where T : IDeviceCommand
