@@ -2,7 +2,6 @@
 
 using System;
 using System.IO.Ports;
-using System.Text;
 using SoldeVel.Models.Devices;
 using SoldeVel.Models.Devices.LANRITOR5x.Commands;
 using SoldeVel.Models.LANRITOR5x;
