@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Management;
+using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Timers;
 using SoldeVel.Models.Devices;
@@ -58,14 +59,18 @@ namespace SoldeVel
 
         /// <summary>
         /// Runs on a timer thread, so NotifyDeviceFound handlers are called off the thread that
-        /// started discovery.
+        /// started discovery. Ticks that overlap, when a query outlasts the interval, take their
+        /// turns. The searcher, its results and each entity are released after use.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void CheckForDevices(object sender, ElapsedEventArgs e)
         {
-            var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_PnPEntity");
+            using var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_PnPEntity");
+            using var results = searcher.Get();
             var seenPorts = new HashSet<string>();
-            foreach (var obj in searcher.Get())
+            foreach (var obj in results)
             {
+                using var entity = obj;
                 // Stops the scan partway through once StopDiscovery has been called, instead of
                 // enumerating every entity.
                 if (!_discoveryTimer.Enabled)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using SoldeVel.Models.Devices.LANRITOR5x;
 using SoldeVel.Models.Devices.LANRITOR5x.Commands;
@@ -14,7 +15,7 @@ namespace SoldeVel.Tests
     /// </summary>
     public class DeviceTests
     {
-        private static DeviceStandIn StartStandIn(string portName)
+        private static DeviceStandIn StartStandIn(string portName, params string[] more)
         {
             var file = Path.GetTempFileName();
             File.WriteAllLines(file, new[]
@@ -22,7 +23,7 @@ namespace SoldeVel.Tests
                 "HardwareVersion: 2.0.1", "FirmwareVersion: 3.14.159", "Serial: SN-7", "Model: TESTER",
                 "ManufacturerSerial: MFR000001", "EncoderXSerial: EX-7", "EncoderYSerial: EY-7", "BatteryCount: 3",
                 "LaserOn: 0 0", "Reading: 0 1000 65000 12345 25 0 230 0 0",
-            });
+            }.Concat(more));
             var standIn = new DeviceStandIn(portName, file);
             File.Delete(file);
             return standIn;
@@ -72,6 +73,19 @@ namespace SoldeVel.Tests
             Assert.Equal("TESTER", info.Model.TrimEnd('\0'));
             Assert.Equal("MFR000001", info.ManufacturerSerial);
             Assert.Equal("EX-7", info.EncoderXSerial.TrimEnd('\0'));
+            Assert.Equal("EY-7", info.EncoderYSerial.TrimEnd('\0'));
+            Assert.Equal(3, info.BatteryCount);
+        }
+
+        [Fact]
+        public void DeviceInfoArrivingInTwoPiecesIsJoined()
+        {
+            using var standIn = StartStandIn("COM66", "Piece: 64");
+            var device = new Device("COM66");
+            device.Connect();
+            var info = Ask<GetInfoCommand>(device, device.RequestGetInfo);
+            device.Disconnect();
+
             Assert.Equal("EY-7", info.EncoderYSerial.TrimEnd('\0'));
             Assert.Equal(3, info.BatteryCount);
         }

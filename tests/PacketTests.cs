@@ -57,7 +57,7 @@ namespace SoldeVel.Tests
         }
 
         [Fact]
-        public void GetInfoParsesTheIdentityOrRejectsAShortReply()
+        public void GetInfoParsesTheIdentityOrRejectsAShortReplyOrABadCrc()
         {
             var reply = Reply(0x00, new byte[] { 1, 2, 3 }, new byte[] { 4, 5, 16 }, Text("SN-0042", 16), Text("MODEL-7", 8),
                 Text("MFR000001", 9), Text("EX-1", 16), Text("EY-2", 16), new byte[] { 2 });
@@ -75,14 +75,16 @@ namespace SoldeVel.Tests
             Assert.Equal("NOT SET!", cmd.Serial);
 
             Assert.False(new GetInfoCommand().ParseResponse(reply.Take(75).ToArray(), _device));
+            reply[3]++;
+            Assert.False(new GetInfoCommand().ParseResponse(reply, _device));
         }
 
-        private static byte[] MeasurementReply(uint errorCode, int encoderX, int encoderY, uint distance, byte moved) =>
+        private static byte[] MeasurementReply(uint errorCode, int encoderX, int encoderY, uint distance, byte moved, byte bciError = 0) =>
             Reply(0x31, Helpers.ReverseEndianness(System.BitConverter.GetBytes(errorCode)),
                 Helpers.ReverseEndianness(System.BitConverter.GetBytes(encoderX)),
                 Helpers.ReverseEndianness(System.BitConverter.GetBytes(encoderY)),
                 Helpers.ReverseEndianness(System.BitConverter.GetBytes(distance)),
-                new byte[] { 0, 25, 0, 0, 0, 230 }, new[] { moved, (byte)0 });
+                new byte[] { 0, 25, 0, 0, 0, 230 }, new[] { moved, bciError });
 
         [Fact]
         public void MeasurementParsesReadingsOrRejectsAWrongLength()
@@ -103,10 +105,11 @@ namespace SoldeVel.Tests
             Assert.True(cmd.ToMeasurement().IsValid);
 
             Assert.False(new MeasurementSimpleGetCommand().ParseResponse(MeasurementReply(0, 1, 1, 1, 0).Take(27).ToArray(), _device));
+            Assert.False(new MeasurementSimpleGetCommand().ParseResponse(MeasurementReply(0, 1, 1, 1, 0).Take(12).ToArray(), _device));
         }
 
         [Fact]
-        public void MeasurementFlagsErrorsZeroReadingsAndMovement()
+        public void MeasurementFlagsErrorsZeroReadingsMovementAndBciErrors()
         {
             var cmd = new MeasurementSimpleGetCommand();
 
@@ -120,10 +123,14 @@ namespace SoldeVel.Tests
             Assert.True(cmd.HasZeroMeasurement);
             Assert.True(cmd.HasFailedMeasurement);
             Assert.Equal("Has Zero Measurement", cmd.LastError);
+
+            cmd.ParseResponse(MeasurementReply(0, 1000, 2000, 5000, 0, 1), _device);
+            Assert.True(cmd.HasFailed);
+            Assert.False(cmd.ToMeasurement().IsValid);
         }
 
         [Fact]
-        public void LaserOnParsesTheErrorCodeOrRejectsABadCrc()
+        public void LaserOnParsesTheErrorCodesOrRejectsABadCrcOrAShortReply()
         {
             var reply = Reply(0x04, new byte[] { 0, 0, 0, 234 }, new byte[] { 0 });
             var cmd = new LaserOnCommand();
@@ -132,9 +139,12 @@ namespace SoldeVel.Tests
             Assert.Equal(234u, cmd.ErrorCode);
             Assert.True(cmd.HasFailed);
             Assert.Equal("234: LaserDistance not in measurement range", cmd.LastError);
+            Assert.True(cmd.ParseResponse(Reply(0x04, new byte[4], new byte[] { 1 }), _device));
+            Assert.Equal(1, cmd.BciError);
 
             reply[3]++;
             Assert.False(new LaserOnCommand().ParseResponse(reply, _device));
+            Assert.False(new LaserOnCommand().ParseResponse(reply.Take(8).ToArray(), _device));
         }
     }
 }

@@ -57,13 +57,13 @@ namespace SoldeVel.Models
 
         /// <summary>
         /// Maps any angle into [0, 2π). A value within EqualityTolerance of 2π also wraps, so
-        /// 6.2831 becomes about 0, not 2π.
+        /// 6.28315 becomes 0, not 2π.
         /// </summary>
         public static double NormalizeAngleRadians(double angle)
         {
             while (angle > TwoPI || IsEqual(angle, TwoPI, EqualityTolerance)) angle -= TwoPI;
             while (angle < 0) angle += TwoPI;
-            return angle;
+            return IsEqual(angle, TwoPI, EqualityTolerance) ? 0 : angle;
         }
     }
 }

@@ -116,7 +116,10 @@ namespace SoldeVel.Stubs
             }
 
             var packet = new byte[] { id, 0x01, (byte)payload.Length, (byte)payload.Sum(x => x) }.Concat(payload).ToArray();
-            write(_master, packet, packet.Length);
+            // A USB serial adapter may hand a reply on in pieces: "Piece: n" in the values file writes n bytes at a time.
+            var piece = _values.TryGetValue("Piece", out var size) ? int.Parse(size) : packet.Length;
+            for (var i = 0; i < packet.Length; i += piece, Thread.Sleep(piece < packet.Length ? 50 : 0))
+                write(_master, packet.Skip(i).ToArray(), Math.Min(piece, packet.Length - i));
         }
 
         private byte[] Version(string key) => _values[key].Split('.').Select(byte.Parse).ToArray();

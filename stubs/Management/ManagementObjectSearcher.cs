@@ -10,7 +10,7 @@ using System.Text.RegularExpressions;
 
 namespace System.Management
 {
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         private readonly string _query;
 
@@ -19,17 +19,27 @@ namespace System.Management
             _query = query;
         }
 
-        public List<ManagementObject> Get()
+        public ManagementObjectCollection Get()
         {
             if (_query != "SELECT * FROM Win32_PnPEntity")
                 throw new NotSupportedException($"The WMI stand-in does not answer: {_query}");
 
-            return Directory.GetFileSystemEntries(".").Select(Path.GetFileName).Where(x => Regex.IsMatch(x, @"^COM\d+$"))
-                .Select(x => new ManagementObject($"USB Serial Port ({x})")).ToList();
+            return new ManagementObjectCollection(Directory.GetFileSystemEntries(".").Select(Path.GetFileName)
+                .Where(x => Regex.IsMatch(x, @"^COM\d+$")).Select(x => new ManagementObject($"USB Serial Port ({x})")));
         }
+
+        // The stand-in holds nothing to release; Discovery disposes the searcher, its results and each object as WMI's need.
+        public void Dispose() { }
     }
 
-    public class ManagementObject
+    public class ManagementObjectCollection : List<ManagementObject>, IDisposable
+    {
+        public ManagementObjectCollection(IEnumerable<ManagementObject> objects) : base(objects) { }
+
+        public void Dispose() { }
+    }
+
+    public class ManagementObject : IDisposable
     {
         private readonly string _caption;
 
@@ -40,5 +50,7 @@ namespace System.Management
 
         public object this[string propertyName] =>
             propertyName == "Caption" ? _caption : throw new NotSupportedException($"The WMI stand-in has no {propertyName}");
+
+        public void Dispose() { }
     }
 }

@@ -1,6 +1,7 @@
 #region
 
 using System;
+using System.Collections.Generic;
 using System.IO.Ports;
 using SoldeVel.Models.Devices;
 using SoldeVel.Models.Devices.LANRITOR5x.Commands;
@@ -49,6 +50,7 @@ namespace SoldeVel.Models.Devices.LANRITOR5x
 
 
         private SerialPort _serialPort;
+        private byte[] _incomingResponse = new byte[0];
 
         private bool _waitingOnResponse;
         private DateTime _requestSent;
@@ -126,6 +128,7 @@ namespace SoldeVel.Models.Devices.LANRITOR5x
             _serialPort = null;
             IsConnected = false;
             IsWaitingForResponse = false;
+            _incomingResponse = new byte[0];
             Console.WriteLine("Device was disconnected.");
         }
 
@@ -154,14 +157,19 @@ namespace SoldeVel.Models.Devices.LANRITOR5x
         }
 
         /// <summary>
-        /// Assumes a whole reply arrives in one read. Only command ids 0, 49 and 4 are
-        /// handled, and any other first byte is ignored.
+        /// Gathers the reply's raw bytes until the header's payload size says that all of it is here,
+        /// which may take more than one read. Only command ids 0, 49 and 4 are handled, any other
+        /// first byte is ignored, and a reply that does not parse is not handed on.
         /// </summary>
         private void OnDataReceieved(object sender, SerialDataReceivedEventArgs e)
         {
-            // The reply's raw bytes, with the first byte as the command id.
-            var data = new byte[_serialPort.BytesToRead];
-            _serialPort.Read(data, 0, data.Length);
+            var read = new byte[_serialPort.BytesToRead];
+            _serialPort.Read(read, 0, read.Length);
+            _incomingResponse = Helpers.CombineBytes(new List<byte[]> { _incomingResponse, read });
+            if (_incomingResponse.Length < CommandConstants.PacketHeaderSize ||
+                _incomingResponse.Length < CommandConstants.PacketHeaderSize + _incomingResponse[CommandConstants.PacketPayloadSizeOffset]) return;
+            var data = _incomingResponse;
+            _incomingResponse = new byte[0];
             var requestResponseTimeMs = (DateTime.Now - _requestSent).TotalMilliseconds;
 
             // check the command id, and handle each response in it's own way.
@@ -170,7 +178,7 @@ namespace SoldeVel.Models.Devices.LANRITOR5x
                 case 0:
                     {
                         var cmd = new GetInfoCommand();
-                        cmd.ParseResponse(data, this);
+                        if (!cmd.ParseResponse(data, this)) break;
                         cmd.RequestResponseTimeMs = requestResponseTimeMs;
 
                         NotifyDeviceCommand?.Invoke(new GetInfoCommand(cmd)
@@ -182,7 +190,7 @@ namespace SoldeVel.Models.Devices.LANRITOR5x
                 case 49:
                     {
                         var cmd = new MeasurementSimpleGetCommand();
-                        cmd.ParseResponse(data, this);
+                        if (!cmd.ParseResponse(data, this)) break;
                         cmd.RequestResponseTimeMs = requestResponseTimeMs;
 
                         var measurement = cmd.ToMeasurement();
@@ -199,7 +207,7 @@ namespace SoldeVel.Models.Devices.LANRITOR5x
                 case 4:
                     {
                         var cmd = new LaserOnCommand();
-                        cmd.ParseResponse(data, this);
+                        if (!cmd.ParseResponse(data, this)) break;
                         cmd.RequestResponseTimeMs = requestResponseTimeMs;
 
                         NotifyDeviceCommand?.Invoke(cmd);
@@ -208,7 +216,7 @@ namespace SoldeVel.Models.Devices.LANRITOR5x
                     }
             }
 
-            // Clears the busy flag for every reply, including ids that were not handled, so the
+            // Clears the busy flag for every whole reply, including ids that were not handled, so the
             // next request can be sent.
             IsWaitingForResponse = false;
         }

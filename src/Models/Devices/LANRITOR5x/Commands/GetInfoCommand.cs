@@ -69,8 +69,7 @@ namespace SoldeVel.Models.Devices.LANRITOR5x.Commands
         {
             if (!IsPacketValid(packet, PacketSize, device))
             {
-                if(packet.Length % 4 != 0)
-                    return false;
+                return false;
             }
 
             HardwareVersion = Helpers.CopyBytes(packet, HardwareVersionOffset, 3);

@@ -43,16 +43,14 @@ namespace SoldeVel.Models.Devices.LANRITOR5x.Commands
         {
             if (!IsPacketValid(packet, PacketSize, device))
             {
-                if (packet.Length% 4 != 0)
-                    return false;
+                return false;
             }
 
             // The device sends multi-byte fields in reverse byte order to BitConverter, so the
             // bytes are flipped before conversion.
             ErrorCode = BitConverter.ToUInt32(Helpers.ReverseEndianness(Helpers.GetRange(packet, ErrorCodeOffset, 4)), 0);
-            // The BCI byte is read only when the packet is at least 13 bytes long. Otherwise it is
-            // treated as 0.
-            BciError = (packet.Length > (BciErrorOffset + 4)) ? packet[BciErrorOffset] : 0;   
+            // The BCI byte is read only when the packet holds it. Otherwise it is treated as 0.
+            BciError = (packet.Length > BciErrorOffset) ? packet[BciErrorOffset] : 0;   
 
             // With no device, LastError is left as an empty string.
             LastError = device?.GetFailedMeasurementError(ErrorCode) ?? string.Empty;

@@ -18,8 +18,7 @@ namespace SoldeVel.Models.Devices.LANRITOR5x.Commands
         {
             if (!IsPacketValid(packet, PacketSize, device))
             {
-                if(packet.Length % 4 != 0)
-                    return false;
+                return false;
             }
 
             // The reply has no session field, so SessionId is always reset to 0.
@@ -39,9 +38,8 @@ namespace SoldeVel.Models.Devices.LANRITOR5x.Commands
 
             // The moved flag counts only when its byte equals exactly 1.
             HasLaserMoved   = ((packet.Length >= 27) && packet[HasLaserMovedOffset] == (byte)1);
-            // The BCI byte is read only when the packet is longer than 31 bytes. Otherwise it is
-            // 0.
-            BciError        = (packet.Length > (BciErrorOffset + 4)) ? packet[BciErrorOffset] : 0;
+            // The BCI byte is read only when the packet holds it. Otherwise it is 0.
+            BciError        = (packet.Length > BciErrorOffset) ? packet[BciErrorOffset] : 0;
 
             DistanceCm = device.ConvertLaserDistanceToCmWithOffset(LaserDistance);
             AzimuthInRadians = device.ConvertTicksToRadians(EncoderX, shouldApplyHorizontalLevel:false);
