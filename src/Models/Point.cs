@@ -48,19 +48,19 @@ namespace SoldeVel.Models
         /// </summary>
         public int CompareTo(object obj)
         {
-            if (!(obj is Point _p)) throw new ArgumentException();
+            if (!(obj is Point point)) throw new ArgumentException();
 
-            if (Geometry.IsEqual(X, _p.X))
+            if (Geometry.IsEqual(X, point.X))
             {
-                if (Geometry.IsEqual(Y, _p.Y))
+                if (Geometry.IsEqual(Y, point.Y))
                 {
                     return 0;
                 }
 
-                return Y < _p.Y ? -1 : 1;
+                return Y < point.Y ? -1 : 1;
             }
 
-            return X < _p.X ? -1 : 1;
+            return X < point.X ? -1 : 1;
         }
 
         /// <summary>

@@ -99,7 +99,7 @@ namespace SoldeVel.Models.Devices.LANRITOR5x
                     _serialPort.Open();
                     // Handlers are attached after Open, so data arriving before that point raises
                     // no event.
-                    _serialPort.DataReceived += OnDataReceieved;
+                    _serialPort.DataReceived += OnDataReceived;
                     _serialPort.ErrorReceived += OnErrorReceived;
 
                     IsConnected = true;
@@ -161,7 +161,7 @@ namespace SoldeVel.Models.Devices.LANRITOR5x
         /// which may take more than one read. Only command ids 0, 49 and 4 are handled, any other
         /// first byte is ignored, and a reply that does not parse is not handed on.
         /// </summary>
-        private void OnDataReceieved(object sender, SerialDataReceivedEventArgs e)
+        private void OnDataReceived(object sender, SerialDataReceivedEventArgs e)
         {
             var read = new byte[_serialPort.BytesToRead];
             _serialPort.Read(read, 0, read.Length);
