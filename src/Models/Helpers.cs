@@ -41,7 +41,7 @@ namespace SoldeVel.Models
             {
                 return false;
             }
-            var payloadSizeFromData = packetData[2];
+            var payloadSizeFromData = packetData[CommandConstants.PacketPayloadSizeOffset];
             var actualPayloadSize = packetSize - CommandConstants.PacketHeaderSize;
 
             return actualPayloadSize == payloadSizeFromData;
@@ -56,7 +56,7 @@ namespace SoldeVel.Models
         public static bool HasValidCrc(IDeviceCommand cmd, byte[] packetData)
         {
             // Throws if the packet is shorter than the header.
-            var expectedCrc = packetData[3];
+            var expectedCrc = packetData[CommandConstants.PacketPayloadCrcOffset];
             byte actualCrc = 0;
             for (var i = CommandConstants.PacketHeaderSize; i < packetData.Length; i++)
             {
@@ -77,7 +77,7 @@ namespace SoldeVel.Models
 
             // A request with no payload is exactly 4 bytes, so the size byte and CRC byte are both
             // 0.
-            if (!IsPacketValid(cmd, packetData, 4)) return null;
+            if (!IsPacketValid(cmd, packetData, CommandConstants.PacketHeaderSize)) return null;
 
             return packetData;
         }
@@ -98,7 +98,7 @@ namespace SoldeVel.Models
         /// Generates the 4 byte LANRITOR command header using the required payload and checksum.
         /// </summary>
         /// <param name="commandId">The command ID of the command reqeust.</param>
-        public static byte[] BuildPacketHeader(byte commandId, byte payloadSize = 0, byte crc = 0)
+        public static byte[] BuildPacketHeader(byte commandId, byte payloadSize = CommandConstants.PacketNoPayload, byte crc = CommandConstants.PacketNoCrc)
         {
             // byte 0: command id
             // byte 1: command termination

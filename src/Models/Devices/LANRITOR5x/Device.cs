@@ -158,8 +158,8 @@ namespace SoldeVel.Models.Devices.LANRITOR5x
 
         /// <summary>
         /// Gathers the reply's raw bytes until the header's payload size says that all of it is here,
-        /// which may take more than one read. Only command ids 0, 49 and 4 are handled, any other
-        /// first byte is ignored, and a reply that does not parse is not handed on.
+        /// which may take more than one read. Only the GetInfo, GetSimpleMeasurement and LaserOn ids
+        /// are handled, any other first byte is ignored, and a reply that does not parse is not handed on.
         /// </summary>
         private void OnDataReceived(object sender, SerialDataReceivedEventArgs e)
         {
@@ -173,9 +173,9 @@ namespace SoldeVel.Models.Devices.LANRITOR5x
             var requestResponseTimeMs = (DateTime.Now - _requestSent).TotalMilliseconds;
 
             // check the command id, and handle each response in it's own way.
-            switch (data[CommandConstants.PacketIdOffset])
+            switch ((CommandTypes)data[CommandConstants.PacketIdOffset])
             {
-                case 0:
+                case CommandTypes.GetInfo:
                     {
                         var cmd = new GetInfoCommand();
                         if (!cmd.ParseResponse(data, this)) break;
@@ -187,7 +187,7 @@ namespace SoldeVel.Models.Devices.LANRITOR5x
                         });
                         break;
                     }
-                case 49:
+                case CommandTypes.GetSimpleMeasurement:
                     {
                         var cmd = new MeasurementSimpleGetCommand();
                         if (!cmd.ParseResponse(data, this)) break;
@@ -204,7 +204,7 @@ namespace SoldeVel.Models.Devices.LANRITOR5x
 
                         break;
                     }
-                case 4:
+                case CommandTypes.LaserOn:
                     {
                         var cmd = new LaserOnCommand();
                         if (!cmd.ParseResponse(data, this)) break;

@@ -11,7 +11,7 @@ namespace SoldeVel.Models.Devices.LANRITOR5x.Commands
         /// </summary>
         const int ErrorCodeOffset = 4;
         const int BciErrorOffset = 8;   
-        const int PacketSize = 7 + 2; // status field packet size + 2
+        const int PacketSize = CommandConstants.PacketHeaderSize + PayloadSize; // status field packet size
         protected const int PayloadSize = 5; // status field packetsize without preamble or crc
 
 

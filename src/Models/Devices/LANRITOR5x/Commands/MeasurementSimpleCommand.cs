@@ -1,3 +1,4 @@
+using SoldeVel.Models.LANRITOR5x;
 using System;
 using System.Collections.Generic;
 
@@ -54,7 +55,7 @@ namespace SoldeVel.Models.Devices.LANRITOR5x.Commands
         protected const int HasLaserMovedOffset = 26;
         protected const int BciErrorOffset = 27;
 
-        protected const int PacketSize = 25 + 3;   // status field packet size
+        protected const int PacketSize = CommandConstants.PacketHeaderSize + PayloadSize;   // status field packet size
         protected const int PayloadSize = 24;       // status field packetsize without preamble or crc
 
         public override string Name => "MeasurementSimple";
