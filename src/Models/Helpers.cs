@@ -181,10 +181,7 @@ namespace SoldeVel.Models
         /// </summary>
         public static byte[] CombineBytes(List<byte[]> listOfByteArrays)
         {
-            var previous = new byte[0];
-            previous = listOfByteArrays.Aggregate<byte[], byte[]>(previous, (current, b) => current.Concat(b).ToArray());
-
-            return previous.ToArray();
+            return listOfByteArrays.Aggregate(new byte[0], (current, b) => current.Concat(b).ToArray());
         }
 
         /// <summary>

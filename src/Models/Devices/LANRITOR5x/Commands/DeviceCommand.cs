@@ -74,7 +74,7 @@ namespace SoldeVel.Models.Devices.LANRITOR5x.Commands
                 return false;
             }
 
-            if (packet[0] != commandId || packet[1] != 1 || packet[2] != 0 || packet[3] != (byte)0) // success bci error
+            if (packet[0] != commandId || packet[1] != 1 || packet[2] != 0 || packet[3] != 0) // success bci error
             {
                 return false;
             }

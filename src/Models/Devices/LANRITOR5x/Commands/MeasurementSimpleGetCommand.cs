@@ -37,7 +37,7 @@ namespace SoldeVel.Models.Devices.LANRITOR5x.Commands
             Roll = pitchAndRoll.Item2;
 
             // The moved flag counts only when its byte equals exactly 1.
-            HasLaserMoved   = ((packet.Length > HasLaserMovedOffset) && packet[HasLaserMovedOffset] == (byte)1);
+            HasLaserMoved   = ((packet.Length > HasLaserMovedOffset) && packet[HasLaserMovedOffset] == 1);
             // The BCI byte is read only when the packet holds it. Otherwise it is 0.
             BciError        = (packet.Length > BciErrorOffset) ? packet[BciErrorOffset] : 0;
 
