@@ -38,8 +38,8 @@ namespace SoldeVel.Models.Devices.LANRITOR5x.Commands
         protected const int LanritorSerialOffset = 10;
         protected const int LanritorModelOffset = 26;
         protected const int ManufacturerSerialOffset = 34;
-        protected const int EncodeXSerialOffset = 43;
-        protected const int EncodeYSerialOffset = 59;
+        protected const int EncoderXSerialOffset = 43;
+        protected const int EncoderYSerialOffset = 59;
         protected const int BatteryCountOffset = 75;
 
         protected const int PacketSize = 76;    // status field packet size
@@ -83,8 +83,8 @@ namespace SoldeVel.Models.Devices.LANRITOR5x.Commands
             Serial = packet[LanritorSerialOffset] == 0 ? "NOT SET!" : Helpers.PaddedBytesToString(packet, LanritorSerialOffset, 16);
             Model = Helpers.PaddedBytesToString(packet, LanritorModelOffset, 8);
             ManufacturerSerial = Helpers.PaddedBytesToString(packet, ManufacturerSerialOffset, 9);
-            EncoderXSerial = Helpers.PaddedBytesToString(packet, EncodeXSerialOffset, 16);
-            EncoderYSerial = Helpers.PaddedBytesToString(packet, EncodeYSerialOffset, 16);
+            EncoderXSerial = Helpers.PaddedBytesToString(packet, EncoderXSerialOffset, 16);
+            EncoderYSerial = Helpers.PaddedBytesToString(packet, EncoderYSerialOffset, 16);
             BatteryCount = packet[BatteryCountOffset];
 
             return true;
